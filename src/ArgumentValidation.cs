@@ -19,7 +19,7 @@ namespace Lib.NetExtension
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     [ContractAnnotation("argument:null=>halt")]
-    public static T NotNull<T>([NoEnumeration(), ValidatedNotNull()][NotNull()]T argument, [InvokerParameterName()]string argumentName) where T:class
+    public static T NotNull<T>([NoEnumeration(), ValidatedNotNull()][NotNull()]this T argument, [InvokerParameterName()]string argumentName) where T:class
     {
       if(argument == null)
         throw new ArgumentNullException(argumentName);

@@ -192,7 +192,7 @@ public class NtpClient
 
         internal NtpPacket(byte[] bytes)
         {
-            ArgumentValidation.NotNull(bytes);
+            ArgumentValidation.NotNull(bytes, nameof(bytes));
             // Anything shorter than 48 bytes would make the fixed-offset reads below run past the
             // end of the array.
             if (bytes.Length < 48)
