@@ -231,12 +231,11 @@ public static class NumericExtensions
     }
 
     /// <summary>
-    /// The "#" before the point means values below 1 print without a leading zero, unlike the
-    /// overload below.
+    /// The "0" before the point keeps the leading zero of values below 1, as in the overload below.
     /// </summary>
     public static string ToStringWithFixedPoint(this double d, IFormatProvider formatProvider, int maxPrecision = 15)
     {
-        return d.ToString("#." + new string('#', maxPrecision), formatProvider);
+        return d.ToString("0." + new string('#', maxPrecision), formatProvider);
     }
 
     public static string ToStringWithFixedPoint(this double d, int maxPrecision = 15)

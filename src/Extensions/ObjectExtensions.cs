@@ -152,8 +152,8 @@ public static class ObjectExtensions
     }
 
     /// <summary>
-    /// Collections are shown as their count instead of ToString; indexed properties make GetValue
-    /// throw.
+    /// Collections are shown as their count instead of ToString; indexed properties are passed
+    /// over.
     /// </summary>
     public static string DebugFormatProperties(this object obj)
     {
@@ -162,7 +162,7 @@ public static class ObjectExtensions
         var type = obj.GetType();
         foreach (var prop in type.GetProperties())
         {
-            if (!prop.CanRead)
+            if (!prop.CanRead || prop.GetIndexParameters().Length > 0)
                 continue;
             var o = prop.GetValue(obj);
             var val = o?.ToString() ?? "<null>";

@@ -115,7 +115,7 @@ public static class StringExtensions
 
     public static string[] SplitByLines(this string value)
     {
-        // A "\r" left before each "\n" stays at the end of each line; blank lines are dropped.
-        return value.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        // Lines end at "\r\n" or "\n"; blank lines are dropped.
+        return value.Split(["\r\n", "\n"], StringSplitOptions.RemoveEmptyEntries);
     }
 }

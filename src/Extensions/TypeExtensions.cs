@@ -25,9 +25,8 @@ public static class TypeExtensions
     /// <example>IsGenericInterface(typeof(List&lt;string&gt;), typeof(IEnumerable&lt;&gt;), out var itemType)</example>
     public static bool IsGenericInterface(this Type type, Type destType, out Type genericType1)
     {
-        // Only interfaces implemented by type are searched, so when type is itself the interface
-        // asked for it is not found.
-        var matchingInterface = type.GetInterfaces().FirstOrDefault(i => i.AssertNoNull().IsGenericType && i.GetGenericTypeDefinition() == destType);
+        // The interfaces implemented by type are searched, and type itself when it is an interface.
+        var matchingInterface = type.GetInterfaces().Prepend(type).FirstOrDefault(i => i.AssertNoNull().IsInterface && i.IsGenericType && i.GetGenericTypeDefinition() == destType);
         if (matchingInterface != null && matchingInterface.GenericTypeArguments.Length > 0)
         {
             genericType1 = matchingInterface.GenericTypeArguments[0];
@@ -43,8 +42,8 @@ public static class TypeExtensions
     public static bool IsGenericInterface(this Type type, Type destType, out Type genericType1, out Type genericType2)
     {
         // Returns the first matching interface even if it has fewer than two type arguments,
-        // giving false.
-        var matchingInterface = type.GetInterfaces().FirstOrDefault(i => i.AssertNoNull().IsGenericType && i.GetGenericTypeDefinition() == destType);
+        // giving false. Type itself counts when it is an interface.
+        var matchingInterface = type.GetInterfaces().Prepend(type).FirstOrDefault(i => i.AssertNoNull().IsInterface && i.IsGenericType && i.GetGenericTypeDefinition() == destType);
         if (matchingInterface != null && matchingInterface.GenericTypeArguments.Length > 1)
         {
             genericType1 = matchingInterface.GenericTypeArguments[0];

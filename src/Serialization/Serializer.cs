@@ -170,10 +170,9 @@ public static class Serializer
         IEnumerable<KeyValuePair<string, Type>> typeAliases = null)
     {
         var doc = Store(o, rootElementName, propertyInfoProvider, typeAliases);
-        // GetDirectoryName returns an empty string for a bare file name; Directory.Exists is false
-        // for it, so CreateDirectory is then called with an empty path.
+        // GetDirectoryName returns an empty string for a bare file name: nothing to create then.
         var path = Path.GetDirectoryName(fileName);
-        if (path != null && !Directory.Exists(path))
+        if (!path.IsNullOrEmpty() && !Directory.Exists(path))
             Directory.CreateDirectory(path);
         doc.Save(fileName);
     }

@@ -78,6 +78,12 @@ namespace Lib.NetExtension.Misc.Events
                     return;
                 }
 
+                if (_untypedEventHandlerForwarder != null && _untypedEventHandlerForwarder.Method.IsStatic)
+                {
+                    _untypedEventHandlerForwarder(null, sender, args);
+                    return;
+                }
+
                 if (_actionForwarder != null && _actionForwarder.Method.IsStatic)
                     _actionForwarder(null);
             }

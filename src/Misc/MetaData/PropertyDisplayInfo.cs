@@ -68,10 +68,10 @@ public class PropertyDisplayInfo
             var catOrder = CategoryOrder;
             var paramOrder = DisplayParameters.Order;
 
-            // The category takes the high 16 bits and the parameter order the low bits. The short
-            // is sign-extended, so a negative Order sets all the high bits and spoils the sort.
-            // For example, category 1 with order 5 gives 65541.
-            return (catOrder << 16) | paramOrder;
+            // The category takes the high 16 bits and the parameter order, shifted to 0..65535, the
+            // low bits, so the category always decides first. For example, category 1 with order 5
+            // gives 65536 + 32773.
+            return (catOrder << 16) + (paramOrder - short.MinValue);
         }
     }
 

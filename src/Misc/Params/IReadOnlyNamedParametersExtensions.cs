@@ -190,9 +190,10 @@ public static class IReadOnlyNamedParametersExtensions
 
         // Only the two separators are escaped, so "a=b" becomes "a&#61;b". A literal "&#61;"
         // already in the text is not escaped and comes back as "=".
+        // ";" goes first, so the ";" of a written "&#61;" is not escaped again.
         return text
-            .Replace("=", "&#61;")
             .Replace(";", "&#59;")
+            .Replace("=", "&#61;")
             ;
     }
 

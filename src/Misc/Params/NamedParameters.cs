@@ -45,7 +45,8 @@ public class NamedParameters : Dictionary<string, object?>, INamedParameters
     /// </summary>
     public static NamedParameters DeserializeFromString(string text)
     {
-        var all = text.Split(';');
+        // Pairs are split at every ';' that does not end an escaped "&#61;" or "&#59;".
+        var all = System.Text.RegularExpressions.Regex.Split(text, "(?<!&#61|&#59);");
         var ret = new NamedParameters();
         foreach (var t in all)
         {
