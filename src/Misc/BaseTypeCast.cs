@@ -20,7 +20,7 @@ public static class BaseTypeCast<TBase>
     public static IEnumerable<TBase> Enumerate<T>(IEnumerable<T> enumerable)
         where T : TBase
     {
-        // OfType also drops null elements, so the result can be shorter than the input.
-        return enumerable.OfType<TBase>();
+        // Cast keeps null elements, so the result has one element for each of the input.
+        return enumerable.Cast<TBase>();
     }
 }

@@ -35,13 +35,14 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
         public CommitSession(DeferrableObservableCollection<T> owner)
         {
             _owner = owner;
-            // Sessions nest; each one raises the counter and its Dispose lowers it again.
-            _owner._commitSessionCounter++;
+            // Sessions nest; each one raises the counter and its Dispose lowers it again, atomically,
+            // since sessions may start and end on several threads at once.
+            Interlocked.Increment(ref _owner._commitSessionCounter);
         }
 
         public void Dispose()
         {
-            _owner._commitSessionCounter--;
+            Interlocked.Decrement(ref _owner._commitSessionCounter);
         }
     }
 
@@ -102,14 +103,21 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
 
     private readonly List<T> _data = new();
 
+    /// <summary>
+    /// Enumerates a copy taken under the lock, so a commit on another thread cannot break the
+    /// enumeration.
+    /// </summary>
     public IEnumerator<T> GetEnumerator()
     {
-        return _data.GetEnumerator();
+        lock (_addingDataLock)
+        {
+            return _data.ToList().GetEnumerator();
+        }
     }
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-        return _data.GetEnumerator();
+        return GetEnumerator();
     }
 
     #endregion
@@ -206,17 +214,26 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
 
     public bool Contains(T item)
     {
-        return _data.Contains(item);
+        lock (_addingDataLock)
+        {
+            return _data.Contains(item);
+        }
     }
 
     public void CopyTo(T[] array, int arrayIndex)
     {
-        _data.CopyTo(array, arrayIndex);
+        lock (_addingDataLock)
+        {
+            _data.CopyTo(array, arrayIndex);
+        }
     }
 
     public void CopyTo(Array array, int index)
     {
-        Do(_data).CopyTo(array, index);
+        lock (_addingDataLock)
+        {
+            Do(_data).CopyTo(array, index);
+        }
     }
 
     /// <summary>
@@ -264,7 +281,16 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
         }
     }
 
-    public int Count => _data.Count;
+    public int Count
+    {
+        get
+        {
+            lock (_addingDataLock)
+            {
+                return _data.Count;
+            }
+        }
+    }
 
     public int PendingCount
     {

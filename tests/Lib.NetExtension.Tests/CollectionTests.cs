@@ -72,6 +72,41 @@ public class CollectionTests
         collection.Add(2);
         collection.CommitPending();
         Assert.Equal([2], collection.ToArray());
+
+        for (var round = 0; round < 20; round++)
+        {
+            using var start = new Barrier(2);
+            Task.WaitAll(Enumerable.Range(0, 2).Select(_ => Task.Factory.StartNew(() =>
+            {
+                start.SignalAndWait();
+                for (var i = 0; i < 1000000; i++)
+                    collection.StartCommit().Dispose();
+            }, TaskCreationOptions.LongRunning)).ToArray());
+            Assert.Throws<InvalidOperationException>(() => collection.Clear());
+            using (collection.StartCommit())
+                collection.Clear();
+        }
+    }
+
+    [Fact]
+    public void EnumeratingWhileAnotherThreadCommitsSeesTheCommittedItemsInOrder()
+    {
+        var collection = new DeferrableObservableCollection<int>();
+        var writer = Task.Run(() =>
+        {
+            for (var i = 0; i < 20000; i++)
+            {
+                collection.Add(i);
+                collection.CommitPending();
+            }
+        });
+        while (!writer.IsCompleted)
+        {
+            var expected = 0;
+            foreach (var item in collection)
+                Assert.Equal(expected++, item);
+        }
+        writer.Wait();
     }
 
     [Fact]
@@ -117,7 +152,7 @@ public class CollectionTests
         var byDefault = new DelegateEqualityComparer<int>((x, y) => x == y);
         Assert.Equal(5.GetHashCode(), byDefault.GetHashCode(5));
 
-        Assert.Equal(["a"], BaseTypeCast<object>.Enumerate(new[] { "a", null }));
+        Assert.Equal(["a", null], BaseTypeCast<object>.Enumerate(new[] { "a", null }));
         Assert.Equal("a", BaseTypeCast<object>.Do("a"));
     }
 }
