@@ -20,7 +20,7 @@ public static class PropertyValueAccessor
         // Func<TObject, TValue> cannot express. Structs therefore fall back to PropertyInfo calls.
         if (propertyInfo.DeclaringType!.IsValueType)
         {
-            return new SlowPropertyValueAccessorImpl(propertyInfo);
+            return (IPropertyValueAccessor)Activator.CreateInstance(typeof(SlowPropertyValueAccessorImpl<,>).MakeGenericType(propertyInfo.DeclaringType, propertyInfo.PropertyType), propertyInfo)!;
         }
 
         // The closed generic type is only known at run time, so it is built with MakeGenericType
@@ -113,7 +113,13 @@ public static class PropertyValueAccessor
             // false only when no getter exists at all.
             MethodInfo? getMethod = propertyInfo.GetGetMethod(nonPublic: true);
             Delegate? obj = null;
-            if (getMethod != (MethodInfo?)null)
+            if (getMethod != (MethodInfo?)null && getMethod.IsStatic)
+            {
+                // A static getter takes no object, so the object passed is ignored.
+                var staticGetter = getMethod.CreateDelegate<Func<TValue>>();
+                obj = new Func<TObject, TValue>(_ => staticGetter());
+            }
+            else if (getMethod != (MethodInfo?)null)
             {
                 // A null target makes an open-instance delegate: the object is passed as the first
                 // argument on every call. The delegate type uses PropertyType, which Create also
@@ -123,7 +129,12 @@ public static class PropertyValueAccessor
 
             MethodInfo? setMethod = propertyInfo.GetSetMethod(nonPublic: true);
             Delegate? @delegate = null;
-            if (setMethod != (MethodInfo?)null)
+            if (setMethod != (MethodInfo?)null && setMethod.IsStatic)
+            {
+                var staticSetter = setMethod.CreateDelegate<Action<TValue>>();
+                @delegate = new Action<TObject, TValue>((_, value) => staticSetter(value));
+            }
+            else if (setMethod != (MethodInfo?)null)
             {
                 @delegate = Delegate.CreateDelegate(typeof(Action<,>).MakeGenericType(typeof(TObject), propertyInfo.PropertyType), null, setMethod);
             }
@@ -203,9 +214,10 @@ public static class PropertyValueAccessor
 
     /// <summary>
     /// Reflection path for struct-declared properties. Each call goes through PropertyInfo and
-    /// boxes values, and the availability checks query the accessors on every read.
+    /// boxes values, and the availability checks query the accessors on every read. The typed
+    /// views pass a copy of the struct, so a set through them does not reach the caller's value.
     /// </summary>
-    private sealed class SlowPropertyValueAccessorImpl : IPropertyValueAccessor
+    private sealed class SlowPropertyValueAccessorImpl<TObject, TValue> : IPropertyValueAccessor<TObject, TValue>, IPropertyValueAccessor<TObject>, IPropertyValueAccessor
     {
         public PropertyInfo SourcePropertyInfo { get; }
 
@@ -227,5 +239,13 @@ public static class PropertyValueAccessor
         {
             SourcePropertyInfo.SetValue(obj, value);
         }
+
+        object? IPropertyValueAccessor<TObject>.GetValue(TObject obj) => GetValue(obj!);
+
+        void IPropertyValueAccessor<TObject>.SetValue(TObject obj, object value) => SetValue(obj!, value);
+
+        TValue IPropertyValueAccessor<TObject, TValue>.GetValue(TObject obj) => (TValue)GetValue(obj!)!;
+
+        void IPropertyValueAccessor<TObject, TValue>.SetValue(TObject obj, TValue value) => SetValue(obj!, value);
     }
 }

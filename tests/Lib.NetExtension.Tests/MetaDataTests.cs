@@ -13,7 +13,7 @@ public class TestTexts
     public static string Extra => "Extra text";
 }
 
-[CategoryInfo("Main", 1)]
+[CategoryInfo("Main", 5)]
 [CategoryInfoRes(typeof(TestTexts), nameof(TestTexts.Extra), 0)]
 [DisplayName("A row")]
 public class Row
@@ -174,6 +174,8 @@ public class MetaDataTests
         var x = PropertyValueAccessor.Create(typeof(Spot).GetProperty(nameof(Spot.X)));
         x.SetValue(spot, 4);
         Assert.Equal(4, x.GetValue(spot));
+        Assert.Equal(3, PropertyValueAccessor.Create<Spot, int>(nameof(Spot.X)).GetValue(new Spot { X = 3 }));
+        Assert.Equal("Extra text", PropertyValueAccessor.Create<TestTexts, string>(nameof(TestTexts.Extra)).GetValue(null));
     }
 
     [Fact]

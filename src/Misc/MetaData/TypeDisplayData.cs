@@ -78,7 +78,9 @@ namespace Lib.NetExtension.Misc.MetaData
             // throws on a duplicate key.
             var existingTypeCategories = typeCategoryList.ToDictionary(unitCategoryAttribute => unitCategoryAttribute.Name);
 
-            var tmpPublishedPropertyInfoList = new List<PropertyDisplayInfo>();
+            // The category itself is kept, so each property gets its order after the renumbering
+            // below.
+            var tmpPublishedPropertyList = new List<(PropertyInfo Property, IPropertyDisplayParameters Parameters, CategoryInfo Category)>();
             foreach (var pi in type
                               .AssertNoNull()
                               .GetProperties(BindingFlags.Public
@@ -112,7 +114,7 @@ namespace Lib.NetExtension.Misc.MetaData
                     existingTypeCategories.Add(typeCategoryName, existingTypeCategory);
                 }
 
-                tmpPublishedPropertyInfoList.Add(new PropertyDisplayInfo(pi, displayParameters, existingTypeCategory.Order));
+                tmpPublishedPropertyList.Add((pi, displayParameters, existingTypeCategory));
             }
 
             var sortedTypeCategories = existingTypeCategories.Values.ToList();
@@ -132,6 +134,8 @@ namespace Lib.NetExtension.Misc.MetaData
                 // entries in place.
                 sortedTypeCategories[i].Order = (short)Math.Min(i, short.MaxValue);
             }
+
+            var tmpPublishedPropertyInfoList = tmpPublishedPropertyList.Select(x => new PropertyDisplayInfo(x.Property, x.Parameters, x.Category.Order)).ToList();
 
             // Properties are grouped by category order, then by their own display order. List.Sort
             // is unstable, so fully equal keys may come out in any order.
