@@ -139,8 +139,9 @@ public abstract class ReaderWriterLockBase
         }
 
         // The pulse is sent under _noReadersPulse, and the writer checks the count under that same
-        // lock before waiting, so the last exit cannot be missed.
-        if (Interlocked.Decrement(ref _readerCount) == 0)
+        // lock before waiting, so the last exit cannot be missed. In the Ex version every exit
+        // pulses, since a writer holding reads of its own waits only until the others are gone.
+        if (Interlocked.Decrement(ref _readerCount) == 0 || _readerCountInCurrentThread != null)
         {
             lock (_noReadersPulse)
             {
@@ -320,6 +321,13 @@ public abstract class ReaderWriterLockBase
 
         public static WriteLockToken? TryEnter(ReaderWriterLockBase owner, int timeout)
         {
+            // The budget treats a negative value as spent, so an infinite timeout waits as Enter
+            // does, as Monitor.TryEnter does for reads.
+            if (timeout == Timeout.Infinite)
+            {
+                return Enter(owner);
+            }
+
             return owner.TryEnterWriteLock(timeout) ? new WriteLockToken(owner) : null;
         }
     }

@@ -58,6 +58,29 @@ public class LockTests
     }
 
     [Fact]
+    public void ExLockWriteFromAReadingThreadWaitsOnlyForTheOtherReaders()
+    {
+        using var rw = new ReaderWriterLockEx();
+        using var held = new ManualResetEventSlim();
+        var read = rw.EnterRead();
+        var other = Task.Run(() =>
+        {
+            using (rw.EnterRead())
+            {
+                held.Set();
+                Thread.Sleep(200);
+            }
+        });
+        held.Wait();
+        using (var write = rw.TryEnterWrite(5000))
+            Assert.NotNull(write);
+        read.Dispose();
+        other.Wait();
+        using (var write = rw.TryEnterWrite(Timeout.Infinite))
+            Assert.NotNull(write);
+    }
+
+    [Fact]
     public void LockableBagsGuardTheirObject()
     {
         var bag = new ReaderWriterLockableBagDefault<List<int>>();
