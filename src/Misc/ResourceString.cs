@@ -37,7 +37,6 @@ public class ResourceString
         {
             if (!_cached)
             {
-                _cached = true;
                 // NonPublic is included so internal properties, such as those on generated
                 // resource classes, also resolve.
                 PropertyInfo? propertyInfo = ResourceType.GetProperty(PropertyName, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);

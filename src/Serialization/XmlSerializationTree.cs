@@ -1255,9 +1255,9 @@ public class XmlSerializationTree
                     {
                         RestoreErrorOccurred?.Invoke(this, e);
                     }
-
-                    SerializedPropertyInfoProvider = savedSerializedPropertyInfoProvider;
                 }
+
+                SerializedPropertyInfoProvider = savedSerializedPropertyInfoProvider;
             }
         }
         finally
@@ -1312,6 +1312,7 @@ public class XmlSerializationTree
                         {
                             if (!pi.CanRead)
                             {
+                                SerializedPropertyInfoProvider = saveInfo;
                                 continue;
                             }
 

@@ -188,13 +188,10 @@ public static class IReadOnlyNamedParametersExtensions
         if (text == null)
             return text;
 
-        // Only the two separators are escaped, so "a=b" becomes "a&#61;b". A literal "&#61;"
-        // already in the text is not escaped and comes back as "=".
-        // ";" goes first, so the ";" of a written "&#61;" is not escaped again.
-        return text
-            .Replace(";", "&#59;")
-            .Replace("=", "&#61;")
-            ;
+        // The two separators and the escape introducer '&' are escaped in one pass, so "a=b"
+        // becomes "a&#61;b", a literal "&#61;" comes back as it was, and no written entity is
+        // escaped again.
+        return System.Text.RegularExpressions.Regex.Replace(text, "[&;=]", m => "&#" + (int)m.Value[0] + ";");
     }
 
     internal static string? ConvertTextFromSerializationFormat(string? text)
@@ -205,6 +202,7 @@ public static class IReadOnlyNamedParametersExtensions
         return text
             .Replace("&#61;", "=")
             .Replace("&#59;", ";")
+            .Replace("&#38;", "&")
             ;
     }
 

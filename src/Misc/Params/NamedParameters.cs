@@ -45,8 +45,8 @@ public class NamedParameters : Dictionary<string, object?>, INamedParameters
     /// </summary>
     public static NamedParameters DeserializeFromString(string text)
     {
-        // Pairs are split at every ';' that does not end an escaped "&#61;" or "&#59;".
-        var all = System.Text.RegularExpressions.Regex.Split(text, "(?<!&#61|&#59);");
+        // Pairs are split at every ';' that does not end an escaped "&#61;", "&#59;" or "&#38;".
+        var all = System.Text.RegularExpressions.Regex.Split(text, "(?<!&#61|&#59|&#38);");
         var ret = new NamedParameters();
         foreach (var t in all)
         {
