@@ -1,19 +1,18 @@
 using System;
-using System.Collections.Generic;
 
 namespace Lib.NetExtension.Misc.Events;
 
 /// <summary>
-/// Creates the weak event lazily on first Add. Remove and Raise before that do nothing, and null
-/// handlers are ignored.
+/// Non-generic counterpart storing untyped EventHandler subscriptions. It is created lazily, and
+/// null handlers are ignored.
 /// </summary>
-public class WeakReferencedEventBag<T> where T : class
+public class WeakReferencedEventBag
 {
     private readonly object _lock = new object();
 
-    private WeakReferencedEvent<T> _event;
+    private WeakReferencedEvent<EventArgs> _event;
 
-    public void Add(EventHandler<T> value)
+    public void Add(EventHandler value)
     {
         if (value == null)
         {
@@ -22,13 +21,13 @@ public class WeakReferencedEventBag<T> where T : class
 
         lock (_lock)
         {
-            _event ??= new WeakReferencedEvent<T>();
+            _event ??= new WeakReferencedEvent<EventArgs>();
 
-            _event.Add(value);
+            _event.AddAction(value);
         }
     }
 
-    public void Remove(EventHandler<T> value)
+    public void Remove(EventHandler value)
     {
         if (value == null)
         {
@@ -37,15 +36,15 @@ public class WeakReferencedEventBag<T> where T : class
 
         lock (_lock)
         {
-            _event?.Remove(value);
+            _event?.RemoveAction(value);
         }
     }
 
     /// <summary>
-    /// Handlers run while _lock is held, so Add and Remove from other threads wait for the raise to
-    /// finish. Re-entry from the same thread works because Monitor is reentrant.
+    /// Handlers run under _lock, so other threads block on Add and Remove until the raise
+    /// completes.
     /// </summary>
-    public void Raise(object sender, T args)
+    public void Raise(object sender, EventArgs args)
     {
         lock (_lock)
         {
