@@ -25,13 +25,13 @@ public static class PropertyValueAccessor
 
         // The closed generic type is only known at run time, so it is built with MakeGenericType
         // and created through Activator.
-        object? obj = Activator.CreateInstance(typeof(PropertyValueAccessorImpl<,>).MakeGenericType(propertyInfo.DeclaringType, propertyInfo.PropertyType), new object[1] { propertyInfo });
-        if (obj == null)
+        object? accessor = Activator.CreateInstance(typeof(PropertyValueAccessorImpl<,>).MakeGenericType(propertyInfo.DeclaringType, propertyInfo.PropertyType), propertyInfo);
+        if (accessor == null)
         {
             throw new InvalidOperationException("PropertyValueAccessor.Create() - failed to create instance");
         }
 
-        return (IPropertyValueAccessor)obj;
+        return (IPropertyValueAccessor)accessor;
     }
 
     public static IPropertyValueAccessor<TObject> Create<TObject>(PropertyInfo propertyInfo)
@@ -51,8 +51,8 @@ public static class PropertyValueAccessor
     {
         // Only properties declared directly on TObject match. Inherited ones returned by
         // GetProperties are skipped.
-        PropertyInfo? propertyInfo = ((IReadOnlyList<PropertyInfo>)typeof(TObject).GetProperties(bindingFlags)).FirstOrDefault((PropertyInfo x) => x.DeclaringType == typeof(TObject) && x.Name == propertyName);
-        if (propertyInfo == (PropertyInfo?)null)
+        PropertyInfo? propertyInfo = typeof(TObject).GetProperties(bindingFlags).FirstOrDefault(x => x.DeclaringType == typeof(TObject) && x.Name == propertyName);
+        if (propertyInfo == null)
         {
             throw new ArgumentException("Property '" + propertyName + "' not found");
         }
@@ -75,8 +75,8 @@ public static class PropertyValueAccessor
     {
         // This is the same lookup, but the property type must also equal TValue exactly. A derived
         // or convertible type does not match.
-        PropertyInfo? propertyInfo = ((IReadOnlyList<PropertyInfo>)typeof(TObject).GetProperties(bindingFlags)).FirstOrDefault((PropertyInfo x) => x.DeclaringType == typeof(TObject) && x.Name == propertyName && x.PropertyType == typeof(TValue));
-        if (propertyInfo == (PropertyInfo?)null)
+        PropertyInfo? propertyInfo = typeof(TObject).GetProperties(bindingFlags).FirstOrDefault(x => x.DeclaringType == typeof(TObject) && x.Name == propertyName && x.PropertyType == typeof(TValue));
+        if (propertyInfo == null)
         {
             throw new ArgumentException("Property '" + propertyName + "' not found");
         }
@@ -112,35 +112,35 @@ public static class PropertyValueAccessor
             // nonPublic: true binds private and internal accessors as well, so IsGetAvailable is
             // false only when no getter exists at all.
             MethodInfo? getMethod = propertyInfo.GetGetMethod(nonPublic: true);
-            Delegate? obj = null;
-            if (getMethod != (MethodInfo?)null && getMethod.IsStatic)
+            Delegate? getter = null;
+            if (getMethod != null && getMethod.IsStatic)
             {
                 // A static getter takes no object, so the object passed is ignored.
                 var staticGetter = getMethod.CreateDelegate<Func<TValue>>();
-                obj = new Func<TObject, TValue>(_ => staticGetter());
+                getter = new Func<TObject, TValue>(_ => staticGetter());
             }
-            else if (getMethod != (MethodInfo?)null)
+            else if (getMethod != null)
             {
                 // A null target makes an open-instance delegate: the object is passed as the first
                 // argument on every call. The delegate type uses PropertyType, which Create also
                 // used as TValue, so the cast below matches.
-                obj = Delegate.CreateDelegate(typeof(Func<,>).MakeGenericType(typeof(TObject), propertyInfo.PropertyType), null, getMethod);
+                getter = Delegate.CreateDelegate(typeof(Func<,>).MakeGenericType(typeof(TObject), propertyInfo.PropertyType), null, getMethod);
             }
 
             MethodInfo? setMethod = propertyInfo.GetSetMethod(nonPublic: true);
-            Delegate? @delegate = null;
-            if (setMethod != (MethodInfo?)null && setMethod.IsStatic)
+            Delegate? setter = null;
+            if (setMethod != null && setMethod.IsStatic)
             {
                 var staticSetter = setMethod.CreateDelegate<Action<TValue>>();
-                @delegate = new Action<TObject, TValue>((_, value) => staticSetter(value));
+                setter = new Action<TObject, TValue>((_, value) => staticSetter(value));
             }
-            else if (setMethod != (MethodInfo?)null)
+            else if (setMethod != null)
             {
-                @delegate = Delegate.CreateDelegate(typeof(Action<,>).MakeGenericType(typeof(TObject), propertyInfo.PropertyType), null, setMethod);
+                setter = Delegate.CreateDelegate(typeof(Action<,>).MakeGenericType(typeof(TObject), propertyInfo.PropertyType), null, setMethod);
             }
 
-            _getterInvocation = (Func<TObject, TValue>?)obj;
-            _setterInvocation = (Action<TObject, TValue>?)@delegate;
+            _getterInvocation = (Func<TObject, TValue>?)getter;
+            _setterInvocation = (Action<TObject, TValue>?)setter;
         }
 
         public override string ToString()
@@ -152,7 +152,7 @@ public static class PropertyValueAccessor
         {
             if (_getterInvocation == null)
             {
-                throw new InvalidOperationException("Property does not have getter");
+                throw new InvalidOperationException(PropertyDoesNotHaveGetterError);
             }
 
             // An object of the wrong type fails here with InvalidCastException.
@@ -163,7 +163,7 @@ public static class PropertyValueAccessor
         {
             if (_setterInvocation == null)
             {
-                throw new InvalidOperationException("Property does not have setter");
+                throw new InvalidOperationException(PropertyDoesNotHaveSetterError);
             }
 
             // Unboxing null into a value-type TValue throws NullReferenceException. Null is
@@ -175,7 +175,7 @@ public static class PropertyValueAccessor
         {
             if (_getterInvocation == null)
             {
-                throw new InvalidOperationException("Property does not have getter");
+                throw new InvalidOperationException(PropertyDoesNotHaveGetterError);
             }
 
             return _getterInvocation(obj);
@@ -185,7 +185,7 @@ public static class PropertyValueAccessor
         {
             if (_setterInvocation == null)
             {
-                throw new InvalidOperationException("Property does not have setter");
+                throw new InvalidOperationException(PropertyDoesNotHaveSetterError);
             }
 
             _setterInvocation(obj, (TValue)value);
@@ -195,7 +195,7 @@ public static class PropertyValueAccessor
         {
             if (_getterInvocation == null)
             {
-                throw new InvalidOperationException("Property does not have getter");
+                throw new InvalidOperationException(PropertyDoesNotHaveGetterError);
             }
 
             return _getterInvocation(obj);
@@ -205,7 +205,7 @@ public static class PropertyValueAccessor
         {
             if (_setterInvocation == null)
             {
-                throw new InvalidOperationException("Property does not have setter");
+                throw new InvalidOperationException(PropertyDoesNotHaveSetterError);
             }
 
             _setterInvocation(obj, value);
@@ -221,9 +221,9 @@ public static class PropertyValueAccessor
     {
         public PropertyInfo SourcePropertyInfo { get; }
 
-        public bool IsGetAvailable => SourcePropertyInfo.GetGetMethod(nonPublic: true) != (MethodInfo?)null;
+        public bool IsGetAvailable => SourcePropertyInfo.GetGetMethod(nonPublic: true) != null;
 
-        public bool IsSetAvailable => SourcePropertyInfo.GetSetMethod(nonPublic: true) != (MethodInfo?)null;
+        public bool IsSetAvailable => SourcePropertyInfo.GetSetMethod(nonPublic: true) != null;
 
         public SlowPropertyValueAccessorImpl(PropertyInfo sourcePropertyInfo)
         {
