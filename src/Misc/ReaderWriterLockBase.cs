@@ -170,10 +170,10 @@ public abstract class ReaderWriterLockBase
                 // Reads held by this thread do not block its own write. In the Ex version they are
                 // subtracted: with two reads in total, both on this thread, the result is 0 and
                 // the write proceeds.
-                int num = _readerCount;
+                int otherReaderCount = _readerCount;
                 if (_readerCountInCurrentThread != null)
                 {
-                    num -= _readerCountInCurrentThread.Value;
+                    otherReaderCount -= _readerCountInCurrentThread.Value;
                 }
                 else if (_lastReaderThreadId == Environment.CurrentManagedThreadId)
                 {
@@ -184,7 +184,7 @@ public abstract class ReaderWriterLockBase
                     throw new SynchronizationLockException("Entering write mode being in read mode is not supported");
                 }
 
-                if (num <= 0)
+                if (otherReaderCount <= 0)
                 {
                     return true;
                 }
@@ -254,15 +254,14 @@ public abstract class ReaderWriterLockBase
                 return base.ToString() ?? "";
             }
 
-            object? owner = _owner;
-            return "ReadLockToken" + " for lock " + owner;
+            return "ReadLockToken for lock " + _owner;
         }
 
         public static ReadLockToken Enter(ReaderWriterLockBase owner)
         {
             while (true)
             {
-                if (owner.TryEnterReadLock(10000))
+                if (owner.TryEnterReadLock(MillisecondsTimeout))
                 {
                     break;
                 }
@@ -302,15 +301,14 @@ public abstract class ReaderWriterLockBase
                 return base.ToString() ?? "";
             }
 
-            object? owner = _owner;
-            return "WriteLockToken" + " for lock " + owner;
+            return "WriteLockToken for lock " + _owner;
         }
 
         public static WriteLockToken Enter(ReaderWriterLockBase owner)
         {
             while (true)
             {
-                if (owner.TryEnterWriteLock(10000))
+                if (owner.TryEnterWriteLock(MillisecondsTimeout))
                 {
                     break;
                 }
