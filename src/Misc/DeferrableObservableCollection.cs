@@ -170,26 +170,26 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
 
             // True when the committed part held items, so count and reset events fire only if
             // something was removed.
-            var isEmpty = _data.Any();
+            var hadItems = _data.Any();
 
             _data.Clear();
 
             // True when pending items existed, so PendingCount notice fires only then.
-            var isAddigEmpty = _addingData.Any();
+            var hadPendingItems = _addingData.Any();
 
             _addingData.Clear();
 
-            if (isEmpty)
+            if (hadItems)
             {
                 OnCountChanged();
             }
 
-            if (isAddigEmpty)
+            if (hadPendingItems)
             {
                 OnPendingCountChanged();
             }
 
-            if (isEmpty)
+            if (hadItems)
             {
                 OnCollectionReset();
             }
@@ -249,11 +249,11 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
             var index = _data.IndexOf(item);
             if (index >= 0)
             {
-                var list = _data[index];
+                var removedItem = _data[index];
                 _data.RemoveAt(index);
 
                 OnCountChanged();
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new[] { list }, index));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new[] { removedItem }, index));
 
                 return true;
             }
@@ -315,7 +315,7 @@ public sealed class DeferrableObservableCollection<T> : NotificationObject, ICol
 
     #endregion
 
-    #region IObservableCollection Implementaion
+    #region IObservableCollection Implementation
 
     /// <summary>
     /// Fires when a element is added or removed from the collection
