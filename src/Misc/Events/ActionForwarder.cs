@@ -72,8 +72,8 @@ namespace Lib.NetExtension.Misc.Events
                 iLGenerator.Emit(OpCodes.Dup);
 
                 // if (target != null)
-                var label0 = iLGenerator.DefineLabel();
-                iLGenerator.Emit(OpCodes.Brtrue, label0);
+                var targetAlive = iLGenerator.DefineLabel();
+                iLGenerator.Emit(OpCodes.Brtrue, targetAlive);
                 iLGenerator.Emit(OpCodes.Pop);
 
                 // return true;
@@ -81,7 +81,7 @@ namespace Lib.NetExtension.Misc.Events
                 iLGenerator.Emit(OpCodes.Ret);
 
                 // declare target.method();
-                iLGenerator.MarkLabel(label0);
+                iLGenerator.MarkLabel(targetAlive);
             }
 
             // call method

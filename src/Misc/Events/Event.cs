@@ -76,29 +76,26 @@ namespace Lib.NetExtension.Misc.Events
             {
                 _eventHandlerForwarder = eventHandler.NotNull(nameof(eventHandler));
                 _actionForwarder = null;
-                var d = eventHandler;
                 // Target and method are kept so that removal matches on target plus method, not on
                 // the delegate instance.
-                TargetMethod = d.Method;
-                TargetObject = d.Target;
+                TargetMethod = eventHandler.Method;
+                TargetObject = eventHandler.Target;
             }
 
             public EventEntry(EventHandler eventHandler)
             {
                 _eventHandlerForwarder = null;
                 _untypedEventHandlerForwarder = eventHandler.NotNull(nameof(eventHandler));
-                var d = eventHandler;
-                TargetMethod = d.Method;
-                TargetObject = d.Target;
+                TargetMethod = eventHandler.Method;
+                TargetObject = eventHandler.Target;
             }
 
             public EventEntry(Action actionHandler)
             {
                 _eventHandlerForwarder = null;
                 _actionForwarder = actionHandler.NotNull(nameof(actionHandler));
-                var d = actionHandler;
-                TargetMethod = d.Method;
-                TargetObject = d.Target;
+                TargetMethod = actionHandler.Method;
+                TargetObject = actionHandler.Target;
             }
 
             #endregion

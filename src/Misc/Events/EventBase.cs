@@ -69,7 +69,7 @@ namespace Lib.NetExtension.Misc.Events
 
         #endregion
 
-        #region Pivate Method(s)
+        #region Private Method(s)
 
         /// <summary>
         /// Caller must hold _eventEntriesLock and must already have called PrepareForModification,
@@ -108,23 +108,20 @@ namespace Lib.NetExtension.Misc.Events
 
         private void AddInternal(EventHandler<TEventArgs> eh)
         {
-            var d = eh;
             var ee = CreateEventEntry(eh);
-            AddEventEntry(d, ee);
+            AddEventEntry(eh, ee);
         }
 
         private void AddInternal(Action eh)
         {
-            var d = eh;
             var ee = CreateEventEntry(eh);
-            AddEventEntry(d, ee);
+            AddEventEntry(eh, ee);
         }
 
         private void AddInternal(EventHandler eh)
         {
-            var d = eh;
             var ee = CreateEventEntry(eh);
-            AddEventEntry(d, ee);
+            AddEventEntry(eh, ee);
         }
 
         private void AddEventEntry(Delegate d, IEventEntry entry)

@@ -94,28 +94,25 @@ namespace Lib.NetExtension.Misc.Events
 
             public EventEntry(EventHandler<TEventArgs> eventHandler)
             {
-                var d = eventHandler;
-                TargetMethod = d.Method;
+                TargetMethod = eventHandler.Method;
                 // The delegate itself is not stored, because it would hold its target strongly.
-                _targetReference = d.Target != null ? new WeakReference(d.Target) : null;
+                _targetReference = eventHandler.Target != null ? new WeakReference(eventHandler.Target) : null;
                 _eventHandlerForwarder = EventHandlerForwarder.GetForwarder(TargetMethod);
                 _actionForwarder = null;
             }
 
             public EventEntry(EventHandler eventHandler)
             {
-                var d = eventHandler;
-                TargetMethod = d.Method;
-                _targetReference = d.Target != null ? new WeakReference(d.Target) : null;
+                TargetMethod = eventHandler.Method;
+                _targetReference = eventHandler.Target != null ? new WeakReference(eventHandler.Target) : null;
                 _untypedEventHandlerForwarder = EventHandlerForwarder.GetForwarder(TargetMethod);
                 _actionForwarder = null;
             }
 
             public EventEntry(Action actionHandler)
             {
-                var d = actionHandler;
-                TargetMethod = d.Method;
-                _targetReference = d.Target != null ? new WeakReference(d.Target) : null;
+                TargetMethod = actionHandler.Method;
+                _targetReference = actionHandler.Target != null ? new WeakReference(actionHandler.Target) : null;
                 // Throws ArgumentException when the method belongs to a compiler-generated type,
                 // such as a lambda's closure class.
                 _actionForwarder = ActionForwarder.GetForwarder(TargetMethod);
