@@ -223,15 +223,15 @@ public static class Serializer
                 if (type != null)
                 {
                     var valueType = Type.GetType(type);
-                    var text1 = value.ToString();
+                    var valueText = value.ToString();
                     // An entry whose type cannot be resolved is skipped entirely, not stored as a
                     // string.
-                    if (valueType == null || text1 == null) continue;
+                    if (valueType == null || valueText == null) continue;
 
                     // Enums are parsed by name, since Convert.ChangeType does not convert strings
                     // to enums.
                     value = valueType.IsEnum ? 
-                        Enum.Parse(valueType, text1) : 
+                        Enum.Parse(valueType, valueText) : 
                         Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
                 }
                     

@@ -443,28 +443,28 @@ public class XmlSerializationTree
                 result = XmlConvert.ToString(i);
                 break;
 
-            case long num:
-                result = XmlConvert.ToString(num);
+            case long l:
+                result = XmlConvert.ToString(l);
                 break;
 
-            case ulong num2:
-                result = XmlConvert.ToString(num2);
+            case ulong ul:
+                result = XmlConvert.ToString(ul);
                 break;
 
-            case short num3:
-                result = XmlConvert.ToString(num3);
+            case short sh:
+                result = XmlConvert.ToString(sh);
                 break;
 
-            case ushort num4:
-                result = XmlConvert.ToString(num4);
+            case ushort ush:
+                result = XmlConvert.ToString(ush);
                 break;
 
-            case byte num5:
-                result = XmlConvert.ToString(num5);
+            case byte by:
+                result = XmlConvert.ToString(by);
                 break;
 
-            case sbyte num6:
-                result = XmlConvert.ToString(num6);
+            case sbyte sb:
+                result = XmlConvert.ToString(sb);
                 break;
 
             case DateTime time:
@@ -479,8 +479,8 @@ public class XmlSerializationTree
                 result = XmlConvert.ToString(span);
                 break;
 
-            case TimeOnly time2:
-                result = XmlConvert.ToString(time2.ToTimeSpan());
+            case TimeOnly timeOnly:
+                result = XmlConvert.ToString(timeOnly.ToTimeSpan());
                 break;
 
             case DateTimeOffset value:
@@ -1030,7 +1030,7 @@ public class XmlSerializationTree
                         pt = GetTypeFromXmlString(typeAttr.Value, pt);
                     }
 
-                    // Type attribute may be absent if target type is delcared in XML root element
+                    // Type attribute may be absent if target type is declared in XML root element
                     if (pt != null)
                     {
                         if (!RestoreObjectAsKnownTypeValue(pt, ref p, node, null, null))
