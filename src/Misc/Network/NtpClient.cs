@@ -34,20 +34,20 @@ public class NtpClient
         address.AssertNoNull();
         // Port 123 is the standard NTP port.
         var ipEndPoint = new IPEndPoint(address, 123);
-        using var s = new Socket(ipEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
-        s.Connect(ipEndPoint);
+        using var socket = new Socket(ipEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+        socket.Connect(ipEndPoint);
         // The receive timeout must be set before Receive. If it expires, Receive throws a
         // SocketException.
-        s.ReceiveTimeout = Convert.ToInt32(Timeout.TotalMilliseconds);
+        socket.ReceiveTimeout = Convert.ToInt32(Timeout.TotalMilliseconds);
         var request = new NtpPacket();
         request.ValidateRequest();
-        s.Send(request.Bytes as byte[] ?? request.Bytes.ToArray());
+        socket.Send(request.Bytes as byte[] ?? request.Bytes.ToArray());
         // The buffer is larger than a 48-byte reply so that optional extension fields still fit.
         // The packet is cut to the bytes actually read.
         var bytes = new byte[160];
-        var readed = s.Receive(bytes);
-        var result = new byte[readed];
-        Array.Copy(bytes, result, readed);
+        var received = socket.Receive(bytes);
+        var result = new byte[received];
+        Array.Copy(bytes, result, received);
         // The arrival time is stamped right away so that processing time does not distort the
         // offset.
         var reply = new NtpPacket(result) { DestinationTimestamp = DateTime.UtcNow };
