@@ -39,18 +39,18 @@ public class RepresentationCastCollection<T, TSource> : IReadOnlyCollection<T>, 
     bool ICollection<T>.Contains(T item)
     {
         // Linear scan. Null elements never match, so searching for null returns false.
-        return this.Any((T x) => x != null && x.Equals(item));
+        return this.Any(x => x != null && x.Equals(item));
     }
 
     void ICollection<T>.CopyTo(T[] array, int arrayIndex)
     {
-        int num = 0;
+        int index = 0;
         foreach (T item in this)
         {
             // The array size is not checked up front, so a short array throws after part of it has
             // been written.
-            array[num + arrayIndex] = item;
-            num++;
+            array[index + arrayIndex] = item;
+            index++;
         }
     }
 

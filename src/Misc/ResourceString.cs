@@ -40,7 +40,7 @@ public class ResourceString
                 // NonPublic is included so internal properties, such as those on generated
                 // resource classes, also resolve.
                 PropertyInfo? propertyInfo = ResourceType.GetProperty(PropertyName, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-                if (propertyInfo == (PropertyInfo?)null)
+                if (propertyInfo == null)
                 {
                     throw new InvalidOperationException("Property " + PropertyName + " not found");
                 }
@@ -50,7 +50,7 @@ public class ResourceString
                     throw new InvalidOperationException("Property " + PropertyName + " is not of string type");
                 }
 
-                if (propertyInfo.GetGetMethod(nonPublic: true) == (MethodInfo?)null)
+                if (propertyInfo.GetGetMethod(nonPublic: true) == null)
                 {
                     throw new InvalidOperationException("Property " + PropertyName + " cannot be used for getting value");
                 }

@@ -40,15 +40,15 @@ public abstract class StorableNotificationObject : NotificationObject
                 return (T)value!;
             }
 
-            if (!StorageContext.GetValue<T>(propertyName, out T value2))
+            if (!StorageContext.GetValue<T>(propertyName, out T storedValue))
             {
-                value2 = defaultValue;
+                storedValue = defaultValue;
             }
 
             // The default value is cached but not written to storage until StoreProperty is
             // called.
-            _cachedPropertyValues[propertyName!] = value2;
-            return value2;
+            _cachedPropertyValues[propertyName!] = storedValue;
+            return storedValue;
         }
     }
 
@@ -56,15 +56,15 @@ public abstract class StorableNotificationObject : NotificationObject
     {
         lock (_lock)
         {
-            bool cached = false;
-            if (_cachedPropertyValues.TryGetValue(propertyName!, out object? value2))
+            bool unchanged = false;
+            if (_cachedPropertyValues.TryGetValue(propertyName!, out object? cachedValue))
             {
                 // Equal values skip both the storage write and the change notification. A name
                 // that was never read or stored always counts as changed.
-                cached = object.Equals(value2, value);
+                unchanged = object.Equals(cachedValue, value);
             }
 
-            if (cached)
+            if (unchanged)
             {
                 return false;
             }
