@@ -33,8 +33,7 @@ public static class NumericExtensions
     /// </summary>
     public static double MathRoundByBasis(this double value, double basis)
     {
-        var result = (value / basis).MathRound() * basis;
-        return result;
+        return (value / basis).MathRound() * basis;
     }
 
     /// <summary>

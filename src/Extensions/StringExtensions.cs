@@ -55,8 +55,8 @@ public static class StringExtensions
     {
         // Replacements run one after another, so an earlier replacement can feed a later one.
         if (chars != null)
-            foreach (var text in chars)
-                str = str.Replace(text, replaceWith);
+            foreach (var c in chars)
+                str = str.Replace(c, replaceWith);
         return str;
     }
 

@@ -38,8 +38,7 @@ public class ThreadSafeQueryOnDictionary<TKey, T>:IThreadSafeQuery<T>
     {
         // Only the Values collection reaches the caller, so keys are hidden here. Use LockForRead
         // to see them.
-        var ret = ItemsBag.ExecuteInReadMode(d => func(d.Values));
-        return ret;
+        return ItemsBag.ExecuteInReadMode(d => func(d.Values));
     }
 
     /// <summary>
@@ -49,20 +48,17 @@ public class ThreadSafeQueryOnDictionary<TKey, T>:IThreadSafeQuery<T>
     public void Execute(Action<IReadOnlyCollection<T>> handler)
     {
         using var token = ItemsBag.EnterRead();
-        var items = token.Object;
-        handler(items.Values);
+        handler(token.Object.Values);
     }
     public void LockForRead(Action<IReadOnlyDictionary<TKey, T>> handler)
     {
         using var token = ItemsBag.EnterRead();
-        var items = token.Object;
-        handler(items);
+        handler(token.Object);
     }
     public TRes LockForRead<TRes>(Func<IReadOnlyDictionary<TKey, T>, TRes> handler)
     {
         using var token = ItemsBag.EnterRead();
-        var items = token.Object;
-        return handler(items);
+        return handler(token.Object);
     }
     /// <summary>
     /// The write lock is exclusive, so the handler may change the dictionary freely. It should stay
@@ -71,14 +67,12 @@ public class ThreadSafeQueryOnDictionary<TKey, T>:IThreadSafeQuery<T>
     public void LockForWrite(Action<Dictionary<TKey, T>> handler)
     {
         using var token = ItemsBag.EnterWrite();
-        var items = token.Object;
-        handler(items);
+        handler(token.Object);
     }
     public TRes LockForWrite<TRes>(Func<Dictionary<TKey, T>, TRes> handler)
     {
         using var token = ItemsBag.EnterWrite();
-        var items = token.Object;
-        return handler(items);
+        return handler(token.Object);
     }
 
     /// <summary>

@@ -37,8 +37,7 @@ public class ThreadSafeQueryOnList<T>: IThreadSafeQuery<T>
     /// чтобы этого не происходило необходимо в функцию вернуть только вычисленные данные.</remarks>
     public TResult Execute<TResult>(Func<IReadOnlyCollection<T>, TResult> func)
     {
-        var ret=ItemsBag.ExecuteInReadMode(func);
-        return ret;
+        return ItemsBag.ExecuteInReadMode(func);
     }
 
     /// <summary>
@@ -47,15 +46,13 @@ public class ThreadSafeQueryOnList<T>: IThreadSafeQuery<T>
     /// </summary>
     public TResult Execute<TResult>(Func<IReadOnlyList<T>, TResult> func)
     {
-        var ret = ItemsBag.ExecuteInReadMode(func);
-        return ret;
+        return ItemsBag.ExecuteInReadMode(func);
     }
 
     public void Execute(Action<IReadOnlyCollection<T>> handler)
     {
         using var token = ItemsBag.EnterRead();
-        var items = token.Object;
-        handler(items);
+        handler(token.Object);
     }
 
     /// <summary>
@@ -65,8 +62,7 @@ public class ThreadSafeQueryOnList<T>: IThreadSafeQuery<T>
     public void LockForRead(Action<IReadOnlyList<T>> handler)
     {
         using var token = ItemsBag.EnterRead();
-        var items = token.Object;
-        handler(items);
+        handler(token.Object);
     }
 
     /// <summary>
@@ -75,15 +71,13 @@ public class ThreadSafeQueryOnList<T>: IThreadSafeQuery<T>
     public void LockForWrite(Action<List<T>> handler)
     {
         using var token = ItemsBag.EnterWrite();
-        var items = token.Object;
-        handler(items);
+        handler(token.Object);
     }
 
     public TRes LockForWrite<TRes>(Func<List<T>, TRes> handler)
     {
         using var token = ItemsBag.EnterWrite();
-        var items = token.Object;
-        return handler(items);
+        return handler(token.Object);
     }
 
     /// <summary>
