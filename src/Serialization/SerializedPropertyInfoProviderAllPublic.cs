@@ -60,7 +60,7 @@ namespace Lib.NetExtension.Serialization
     /// Collection types get the default provider; override to change which types count as
     /// collections.
     /// </summary>
-    protected virtual Boolean IsUseDefaultSerializedPropertyInfoProviderType(Type type)
+    protected virtual bool IsUseDefaultSerializedPropertyInfoProviderType(Type type)
     {
       return type.IsTypeOrDerivedType<System.Collections.ICollection>() ||
              type.IsGenericInterface(typeof(IList<>), out _) || type.IsGenericInterface(typeof(ICollection<>), out _) ||

@@ -72,12 +72,12 @@ public class SerializedPropertyInfoProviderDefault : ISerializedPropertyInfoProv
 
   public IEnumerable<SerializedPropertyInfo> GetMembers(Type t)
   {
-    var storedAttributesFromClass = t.GetCustomAttribute<StorePropertiesAttribute>()?.Properties.ToHashSet();
+    var storedPropertyNames = t.GetCustomAttribute<StorePropertiesAttribute>()?.Properties.ToHashSet();
     // Public and non-public instance members of t itself; private members of base classes are not
     // returned here.
     var result = t.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
       .Where(x => x is FieldInfo or PropertyInfo)
-      .Select(y => CreateSerializationMember(y, GetImplicitStoreAttributes(y, storedAttributesFromClass)))
+      .Select(y => CreateSerializationMember(y, GetImplicitStoreAttributes(y, storedPropertyNames)))
       .Where(x => x != null)
       .ToList();
     
@@ -86,7 +86,7 @@ public class SerializedPropertyInfoProviderDefault : ISerializedPropertyInfoProv
     while(t.BaseType != null && t.BaseType.GetCustomAttribute<ImplicitStoreAttribute>() != null)
     {
       // Each base uses its own StorePropertiesAttribute names, not those of the derived type.
-      var storedAttributesFromBaseClass = t.BaseType.GetCustomAttribute<StorePropertiesAttribute>()?.Properties.ToHashSet();
+      var storedPropertyNamesOfBase = t.BaseType.GetCustomAttribute<StorePropertiesAttribute>()?.Properties.ToHashSet();
       foreach(var member in t.BaseType.GetMembers(BindingFlags.Instance | BindingFlags.NonPublic)
                 .Where(x => x is FieldInfo or PropertyInfo))
       {
@@ -99,7 +99,7 @@ public class SerializedPropertyInfoProviderDefault : ISerializedPropertyInfoProv
         if(member is PropertyInfo {GetMethod:not null} p  && !p.GetMethod.IsPrivate)
           continue;
         
-        var restoreInfo = CreateSerializationMember(member, GetImplicitStoreAttributes(member, storedAttributesFromBaseClass));
+        var restoreInfo = CreateSerializationMember(member, GetImplicitStoreAttributes(member, storedPropertyNamesOfBase));
 
         if(restoreInfo != null)
           result.Add(restoreInfo);

@@ -316,7 +316,7 @@ public class NtpClient
         Server = 4
     }
 
-    public System.TimeSpan Timeout { get; set; } = System.TimeSpan.FromSeconds(3);
+    public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(3);
 
     public string? NtpServer { get; set; } = "pool.ntp.org";
 }

@@ -43,7 +43,7 @@ public class GridRepresenter<T>
         ColumnDescriptors = descriptors.Select(x => x.GetValueOrThrow()).ToArray();
     }
 
-    protected GridRepresenter(System.Func<IGridColumnDescriptor, bool> whereClause)
+    protected GridRepresenter(Func<IGridColumnDescriptor, bool> whereClause)
         : this(ColumnDescriptorsTemplate.Where(whereClause))
     {
     }
@@ -57,7 +57,7 @@ public class GridRepresenter<T>
     [PublicAPI]
     protected class GridColumnDescriptor : IGridColumnDescriptor
     {
-        public System.Reflection.PropertyInfo PropertyInfo { get; }
+        public PropertyInfo PropertyInfo { get; }
 
         public string Name { get; }
 
@@ -67,7 +67,7 @@ public class GridRepresenter<T>
 
         public bool IsVisible { get; }
 
-        public GridColumnDescriptor(System.Reflection.PropertyInfo propertyInfo, string name, int order)
+        public GridColumnDescriptor(PropertyInfo propertyInfo, string name, int order)
         {
             ArgumentValidation.NotNull(propertyInfo, nameof(propertyInfo));
 
@@ -80,12 +80,11 @@ public class GridRepresenter<T>
             // Value false hides it.
             IsVisible = isVisibleByDefaultAttribute == null || isVisibleByDefaultAttribute.Value;
 
-            //Width
-            var widthAttributes = ColumnWidthAttribute.TryGet(propertyInfo);
+            var widthAttribute = ColumnWidthAttribute.TryGet(propertyInfo);
             // Without a ColumnWidthAttribute, Width stays null.
-            if (widthAttributes != null)
+            if (widthAttribute != null)
             {
-                Width = widthAttributes.ColumnWidth;
+                Width = widthAttribute.ColumnWidth;
             }
         }
     }
